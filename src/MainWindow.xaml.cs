@@ -44,8 +44,8 @@ namespace Audio_Splitter
         /// </summary>
         string TimespanFromComboBox = "";
         /// <summary>
-        /// Loaded from user settings at construction and updated only by the Browse dialog, so a
-        /// path typed into the text box does not reach it.
+        /// Loaded from user settings at construction, set by the Browse dialog, and taken from the
+        /// text box on each Split click once Validation has passed.
         /// </summary>
         string DestinationFolder = Properties.Settings.Default.DestinationFolder;
 
@@ -256,6 +256,7 @@ namespace Audio_Splitter
             if (!Validation())
                 return;
 
+            DestinationFolder = textboxDestination.Text;
             TimespanFromComboBox = comboBoxTimeSpan.Text;
 
             //ProgressBar defination
@@ -300,9 +301,6 @@ namespace Audio_Splitter
         public void PerformQue()
         {
             
-            // Each chunk starts one second past the previous chunk's end. With 30-second chunks
-            // the starts are 0, 31, 62 s, so one second between chunks is never written.
-            TimeSpan extraSplitTime = new TimeSpan(0, 0, 1);
             TimeSpan UserDefinedSplitTime = new TimeSpan(0, 0, 0);
             TimeSpan FileInDur = new TimeSpan(0, 0, 0);
             SplitParam sp= new SplitParam();
@@ -335,10 +333,9 @@ namespace Audio_Splitter
 
                             FileInDur = StringToTimespan(Duration);
 
-                            // Convert.ToInt32 rounds to the nearest whole number, with halves
-                            // going to even. A 95 s file cut every 30 s gives 3.17 and so 3
-                            // chunks; a 105 s file gives 3.5 and rounds to 4.
-                            int HowMuchChunks = Convert.ToInt32(FileInDur.TotalSeconds / UserDefinedSplitTime.TotalSeconds);
+                            // Rounded up, so the last, shorter chunk is written too: a 95 s file
+                            // cut every 30 s gives 3.17 and so 4 chunks.
+                            int HowMuchChunks = Convert.ToInt32(Math.Ceiling(FileInDur.TotalSeconds / UserDefinedSplitTime.TotalSeconds));
 
                             // Always true on the worker thread, so the chunk bar is reset for each
                             // file.
@@ -360,7 +357,7 @@ namespace Audio_Splitter
                                 if (splitPro == null)
                                 {
                                     Splitter("\"" + item.mediaFileName + "\"", destinationPath, OutDur, UserDefinedSplitTime, i);
-                                    OutDur = OutDur + extraSplitTime + UserDefinedSplitTime;
+                                    OutDur = OutDur + UserDefinedSplitTime;
                                 }
                                 else
                                 {
@@ -370,7 +367,7 @@ namespace Audio_Splitter
                                     if (splitPro.HasExited)
                                     {
                                         Splitter("\"" + item.mediaFileName + "\"", destinationPath, OutDur, UserDefinedSplitTime, i);
-                                        OutDur = OutDur + extraSplitTime + UserDefinedSplitTime;
+                                        OutDur = OutDur + UserDefinedSplitTime;
                                     }
                                     if (!progressbarChunk.Dispatcher.CheckAccess()) 
                                         progressbarChunk.Dispatcher.Invoke(new MethodInvoker(() => progressbarChunk.Value += Convert.ToDouble(1)));
@@ -480,7 +477,7 @@ namespace Audio_Splitter
 
             System.Windows.Forms.OpenFileDialog dlg = new System.Windows.Forms.OpenFileDialog();
             dlg.Multiselect = true;
-            dlg.Filter = "Audio files|*.mp3;*.wma;*.aac;*.flac*.wav;*.ra;*.mp2;*.oog;*.m4a;*.ac3;*.au;|All files (*.*)|*.*";
+            dlg.Filter = "Audio files|*.mp3;*.wma;*.aac;*.flac;*.wav;*.ra;*.mp2;*.ogg;*.m4a;*.ac3;*.au;|All files (*.*)|*.*";
             if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 string[] fileList;
@@ -530,7 +527,8 @@ namespace Audio_Splitter
 
         private void buttonStopProcess_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-
+            if (buttonStop.IsEnabled)
+                buttonStop_Click(sender, e);
         }
 
         private void buttonStop_Click(object sender, System.Windows.RoutedEventArgs e)

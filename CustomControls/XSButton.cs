@@ -1,0 +1,8 @@
+using System.Windows.Controls;
+
+namespace CustomControls
+{
+    public class XSButton : Button
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Audio_Splitter
+{
+    public partial class App : Application
+    {
+    }
+}
