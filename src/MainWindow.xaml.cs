@@ -7,6 +7,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Controls;
 using System.IO;
+using System.Linq;
 using System.Diagnostics;
 using System.Threading;
 using System.Text.RegularExpressions;
@@ -24,10 +25,9 @@ namespace Audio_Splitter
         /// </summary>
         List<Audio_Split_Param> Split_Param;
         /// <summary>
-        /// Relative path, so it resolves against the process working directory rather than the
-        /// executable's folder.
+        /// Resolved against the executable's folder, whatever the working directory.
         /// </summary>
-        string DefaultFFMPEGpath = "support/ffmpeg.exe";
+        string DefaultFFMPEGpath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "support/ffmpeg.exe");
         /// <summary>
         /// Holds the most recent converter process; the worker uses it to wait for one chunk to
         /// finish before starting the next.
@@ -234,9 +234,8 @@ namespace Audio_Splitter
 
         private bool Validation()
         {
-            // This counts every listed file, checked or not, so a list with nothing checked still
-            // passes.
-            if (MediaFilesLayer.Children.Count == 0)
+            // Only checked files count, so an empty list and a list with nothing checked both fail.
+            if (MediaFilesLayer.Children.OfType<mediaControl>().All(menu => menu.checkBoxSelectmedia.IsChecked != true))
             {
                 System.Windows.MessageBox.Show("No media selected", "media", MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
                 return false;
@@ -323,15 +322,22 @@ namespace Audio_Splitter
 
                         if (item.checkBoxSelectmedia)
                         {
-                            String source = Cffmpeg.GetVideoInfoUsingFFMPEG(DefaultFFMPEGpath, "\"" + item.mediaFileName + "\"");
+                            String source = Cffmpeg.GetVideoInfoUsingFFMPEG(DefaultFFMPEGpath, item.mediaFileName);
                             string Duration = "";
 
                             // Takes the fixed-width "hh:mm:ss.ff" text after "Duration: " in the
-                            // converter's report. If that marker is absent, IndexOf returns -1 and
-                            // the cut starts from the wrong place.
-                            Duration = source.Substring(source.IndexOf("Duration: ") + "Duration: ".Length, "00:00:00.00".Length);
-
-                            FileInDur = StringToTimespan(Duration);
+                            // converter's report. A report without that marker, or with "N/A",
+                            // fails to parse: the file is reported and gets no chunks.
+                            try
+                            {
+                                Duration = source.Substring(source.IndexOf("Duration: ") + "Duration: ".Length, "00:00:00.00".Length);
+                                FileInDur = StringToTimespan(Duration);
+                            }
+                            catch
+                            {
+                                System.Windows.MessageBox.Show("Cannot read the duration of " + item.mediaFileName, "Invalid media", MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
+                                FileInDur = new TimeSpan(0, 0, 0);
+                            }
 
                             // Rounded up, so the last, shorter chunk is written too: a 95 s file
                             // cut every 30 s gives 3.17 and so 4 chunks.
@@ -379,17 +385,17 @@ namespace Audio_Splitter
                                 progressbarMain.Dispatcher.Invoke(new MethodInvoker(() => progressbarMain.Value += Convert.ToDouble(1)));
                         }
                     }
-                    // Runs after every file is handled, giving control back to the Split button.
-                    if (!buttonSpliter.Dispatcher.CheckAccess())
-                    buttonSpliter.Dispatcher.Invoke(new MethodInvoker(() => buttonSpliter.IsEnabled = true));
-                    if (!buttonStop.Dispatcher.CheckAccess())
-                    buttonStop.Dispatcher.Invoke(new MethodInvoker(() => buttonStop.IsEnabled = false));
                 }
                 else
                 {
                     System.Windows.MessageBox.Show("Destination path is invalid", "Invalid Destination", MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
                 }
             }
+            // Runs however the worker ends, giving control back to the Split button.
+            if (!buttonSpliter.Dispatcher.CheckAccess())
+            buttonSpliter.Dispatcher.Invoke(new MethodInvoker(() => buttonSpliter.IsEnabled = true));
+            if (!buttonStop.Dispatcher.CheckAccess())
+            buttonStop.Dispatcher.Invoke(new MethodInvoker(() => buttonStop.IsEnabled = false));
         }
 
         
@@ -500,6 +506,7 @@ namespace Audio_Splitter
 
         void Splitter(string Input, string Output, TimeSpan StartTime, TimeSpan EndTime, int count)
         {
+            splitPro?.Dispose();
             splitPro = new Process();
             splitPro.StartInfo.CreateNoWindow = true;
             splitPro.StartInfo.UseShellExecute = false;
@@ -533,9 +540,10 @@ namespace Audio_Splitter
 
         private void buttonStop_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            // Thread.Abort stops only the worker thread. A converter process that is already
-            // running carries on until it exits.
+            // Thread.Abort stops the worker thread, and a converter that is still running is killed.
             ProcessThread.Abort();
+            if (splitPro != null && !splitPro.HasExited)
+                splitPro.Kill();
             buttonStop.IsEnabled = false;
             buttonSpliter.IsEnabled = true;
             labelInfo.Content="Process Cancel by user";

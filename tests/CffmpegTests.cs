@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using Audio_Splitter;
 using Xunit;
 
@@ -27,7 +26,7 @@ namespace Audio_Splitter.Tests
         string Make(string name, string lavfi, string options)
         {
             string path = Path.Combine(folder, name);
-            using (var p = Process.Start(new ProcessStartInfo(FFMPEGpath, "-v error -y -f lavfi -i " + lavfi + " " + options + " " + path) { UseShellExecute = false }))
+            using (var p = Process.Start(new ProcessStartInfo(FFMPEGpath, "-v error -y -f lavfi -i " + lavfi + " " + options + " \"" + path + "\"") { UseShellExecute = false }))
                 p.WaitForExit();
             Assert.True(File.Exists(path));
             return path;
@@ -36,15 +35,15 @@ namespace Audio_Splitter.Tests
         [Fact]
         public void VideoInfoReportsDuration()
         {
-            string wav = Make("sine.wav", "sine=duration=5", "");
+            string wav = Make("sine a.wav", "sine=duration=5", "");
             Assert.Contains("Duration: 00:00:05.00", Cffmpeg.GetVideoInfoUsingFFMPEG(FFMPEGpath, wav));
         }
 
         [Fact]
         public void ThumbnailIsWrittenOrStaleOneRemoved()
         {
-            string video = Make("clip.avi", "testsrc=duration=2:size=64x48:rate=10", "");
-            string image = Path.Combine(folder, "thumb.png");
+            string video = Make("clip a.avi", "testsrc=duration=2:size=64x48:rate=10", "");
+            string image = Path.Combine(folder, "thumb a.png");
             Assert.True(Cffmpeg.GetVideoThumbnail(FFMPEGpath, video, image, 1));
             Assert.True(new FileInfo(image).Length > 0);
 
@@ -55,14 +54,13 @@ namespace Audio_Splitter.Tests
         [Fact]
         public void FrameIsWrittenOnFirstRunOnly()
         {
-            string video = Make("clip.avi", "testsrc=duration=2:size=64x48:rate=10", "");
+            // A large noisy frame takes the converter well over 200 ms to write as an image.
+            string video = Make("noise a.avi", "testsrc=duration=1:size=3000x3000:rate=1,noise=alls=100:allf=t", "");
             string skipped = Path.Combine(folder, "skipped.png");
-            Cffmpeg.GetFrameWithRespectToTime(FFMPEGpath, video, "00:00:01", skipped, false);
+            Cffmpeg.GetFrameWithRespectToTime(FFMPEGpath, video, "00:00:00", skipped, false);
 
-            string frame = Path.Combine(folder, "frame.png");
-            Cffmpeg.GetFrameWithRespectToTime(FFMPEGpath, video, "00:00:01", frame, true);
-            for (int i = 0; i < 100 && !File.Exists(frame); i++)
-                Thread.Sleep(100);
+            string frame = Path.Combine(folder, "frame a.png");
+            Cffmpeg.GetFrameWithRespectToTime(FFMPEGpath, video, "00:00:00", frame, true);
             Assert.True(File.Exists(frame));
             Assert.False(File.Exists(skipped));
         }
@@ -71,7 +69,7 @@ namespace Audio_Splitter.Tests
         public void BitRateIsWholeAndEmptyWithoutVideo()
         {
             // 16 x 16 pixels of 8 bits at 25 frames a second: 16 * 16 * 8 * 25 = 51200 bits a second.
-            string video = Make("grey.avi", "color=gray:size=16x16:rate=25", "-t 1 -c:v rawvideo -pix_fmt gray");
+            string video = Make("grey a.avi", "color=gray:size=16x16:rate=25", "-t 1 -c:v rawvideo -pix_fmt gray");
             Assert.Equal("51200", Cffmpeg.GetBitRateInfoUsingMPlayer(MPlayerpath, video));
 
             string wav = Make("sine.wav", "sine=duration=1", "");
