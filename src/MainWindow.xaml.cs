@@ -312,7 +312,7 @@ namespace Audio_Splitter
             }
             else
             {
-                UserDefinedSplitTime = TimeSpanConvergion(sp.SelectedTimeValue, sp.format);
+                UserDefinedSplitTime = TimeSpanConversion(sp.SelectedTimeValue, sp.format);
                 if (Directory.Exists(DestinationFolder))
                 {
                     foreach (var item in Split_Param)
@@ -356,8 +356,8 @@ namespace Audio_Splitter
                             // extension.
                             for (int i = 0; i < HowMuchChunks; i++)
                             {
-                                string INFName = fileInfo.Name.Substring(0, fileInfo.Name.LastIndexOf("."));
-                                string destinationPath = DestinationFolder + "\\" + INFName + "_chunk" + i + fileInfo.Extension;
+                                string nameWithoutExtension = fileInfo.Name.Substring(0, fileInfo.Name.LastIndexOf("."));
+                                string destinationPath = DestinationFolder + "\\" + nameWithoutExtension + "_chunk" + i + fileInfo.Extension;
                                 // Only the very first chunk of a run takes this branch, since
                                 // splitPro is never reset to null afterwards.
                                 if (splitPro == null)
@@ -426,7 +426,7 @@ namespace Audio_Splitter
             return sParam;
         }
 
-        TimeSpan TimeSpanConvergion(int value, string format)
+        TimeSpan TimeSpanConversion(int value, string format)
         {
             TimeSpan UserDefinedSplitTime = new TimeSpan(0, 0, 0);
             if (format == "second")
@@ -504,7 +504,7 @@ namespace Audio_Splitter
             }
         }
 
-        void Splitter(string Input, string Output, TimeSpan StartTime, TimeSpan EndTime, int count)
+        void Splitter(string Input, string Output, TimeSpan StartTime, TimeSpan ChunkLength, int count)
         {
             splitPro?.Dispose();
             splitPro = new Process();
@@ -514,9 +514,8 @@ namespace Audio_Splitter
             Cffmpeg.CheckExeFileExistance(DefaultFFMPEGpath);
             splitPro.StartInfo.FileName = DefaultFFMPEGpath;
             // The -ss option comes before -i, so the converter seeks the input before reading it.
-            // The value passed as EndTime is used as the -t length, meaning the chunk duration
-            // rather than an end point. With -c copy the streams are copied without re-encoding.
-            splitPro.StartInfo.Arguments = " -y -ss " + StartTime + " -i " + Input + " -t " + EndTime + " -c copy \"" + Output + "\"";
+            // -t takes the chunk's length. With -c copy the streams are copied without re-encoding.
+            splitPro.StartInfo.Arguments = " -y -ss " + StartTime + " -i " + Input + " -t " + ChunkLength + " -c copy \"" + Output + "\"";
             splitPro.Start();
         }
         private void mainBorder_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
