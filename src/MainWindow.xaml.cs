@@ -110,7 +110,7 @@ namespace Audio_Splitter
                     }
                     else if (File.Exists(fileList[i]))
                     {
-                        droppedFilePaths.Add(fileList[i].ToString());
+                        droppedFilePaths.Add(fileList[i]);
                     }
                 }
                 AddMediaControl(droppedFilePaths);
@@ -141,7 +141,7 @@ namespace Audio_Splitter
                         if (filename.Length > 80)
                             control.label.Content = (filename.Substring(0, 80) + " . . .");
                         else 
-                            control.label.Content = filename; ;
+                            control.label.Content = filename;
                         control.labelHideMedia.Content = filename;
                         control.checkBoxSelectmedia.IsChecked = true;
                         MediaFilesLayer.Children.Add(control);
@@ -302,8 +302,7 @@ namespace Audio_Splitter
             
             TimeSpan UserDefinedSplitTime = new TimeSpan(0, 0, 0);
             TimeSpan FileInDur = new TimeSpan(0, 0, 0);
-            SplitParam sp= new SplitParam();
-            sp = GetTimespanFromComboBox();
+            SplitParam sp = GetTimespanFromComboBox();
             // A value of zero or a text with no known unit ending both land here, and nothing is
             // split.
             if (sp.SelectedTimeValue == 0 || sp.format == null)
@@ -376,13 +375,13 @@ namespace Audio_Splitter
                                         OutDur = OutDur + UserDefinedSplitTime;
                                     }
                                     if (!progressbarChunk.Dispatcher.CheckAccess()) 
-                                        progressbarChunk.Dispatcher.Invoke(new MethodInvoker(() => progressbarChunk.Value += Convert.ToDouble(1)));
+                                        progressbarChunk.Dispatcher.Invoke(new MethodInvoker(() => progressbarChunk.Value += 1));
                                 }
                             }
                             if (!progressbarChunk.Dispatcher.CheckAccess()) 
                                 progressbarChunk.Dispatcher.Invoke(new MethodInvoker(() => progressbarChunk.Value = progressbarChunk.Maximum));
                             if (!progressbarMain.Dispatcher.CheckAccess()) 
-                                progressbarMain.Dispatcher.Invoke(new MethodInvoker(() => progressbarMain.Value += Convert.ToDouble(1)));
+                                progressbarMain.Dispatcher.Invoke(new MethodInvoker(() => progressbarMain.Value += 1));
                         }
                     }
                 }
@@ -453,8 +452,7 @@ namespace Audio_Splitter
             int hh, mm;
             int ss = 0;
 
-            String InputTimeDurr = timeString;
-            string[] words = InputTimeDurr.Split(':');
+            string[] words = timeString.Split(':');
             hh = Convert.ToInt32(words[0]);
             mm = Convert.ToInt32(words[1]);
 
@@ -486,9 +484,7 @@ namespace Audio_Splitter
             dlg.Filter = "Audio files|*.mp3;*.wma;*.aac;*.flac;*.wav;*.ra;*.mp2;*.ogg;*.m4a;*.ac3;*.au;|All files (*.*)|*.*";
             if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                string[] fileList;
-                fileList = new string[dlg.FileNames.Length];
-                fileList = dlg.FileNames;
+                string[] fileList = dlg.FileNames;
                 for (int i = 0; i < fileList.Length; i++)
                 {
                     if (Directory.Exists(fileList[i]))
@@ -497,7 +493,7 @@ namespace Audio_Splitter
                     }
                     else if (File.Exists(fileList[i]))
                     {
-                        droppedFilePaths.Add(fileList[i].ToString());
+                        droppedFilePaths.Add(fileList[i]);
                     }
                 }
                 AddMediaControl(droppedFilePaths);
